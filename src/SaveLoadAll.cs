@@ -257,6 +257,7 @@ public class SaveLoadAll : MonoBehaviour {
 	}
 	
 	void DelSystem(string name){
+		PlayerPrefs.DeleteKey(name);
 	}
 	
 	public IEnumerator GKloadFromWork(){

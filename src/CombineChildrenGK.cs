@@ -1,0 +1,5 @@
+using UnityEngine;
+
+// put on each body by GKloadFromWork; nothing calls a member of it
+public class CombineChildrenGK : MonoBehaviour {
+}

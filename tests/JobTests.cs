@@ -1,5 +1,11 @@
 using UnityEngine;
+using Microsoft.AspNetCore.Builder;
+using System;
 using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Http;
+using System.Net.Sockets;
 using Xunit;
 
 // The jobs, pressed on the scene that the example builds. One class: the engine stand-in's state is static.
@@ -8,23 +14,18 @@ public class JobTests {
 	SaveLoadAll saveLoadAll;
 
 	public JobTests() {
-		Application.LoadLevel(0);
-		FrameLoop.Frame();
 		Application.persistentDataPath = Directory.CreateTempSubdirectory().FullName;
 		Global.workSystemName = "Device1";
-		Start();
+		Restart();
 	}
 
-	void Start() {
-		host = Scene.Build();
-		saveLoadAll = host.GetComponent<SaveLoadAll>();
-		Scene.Run();
-	}
-
+	// ends the scene that is there and starts a new one
 	void Restart() {
 		Application.LoadLevel(0);
 		FrameLoop.Frame();
-		Start();
+		host = Scene.Build();
+		saveLoadAll = host.GetComponent<SaveLoadAll>();
+		Scene.Run();
 	}
 
 	void Press(string message, object value = null) {
@@ -167,5 +168,36 @@ public class JobTests {
 		PlayerPrefs.SetString("Old", "x");
 		Press("DelSystem", "Old");
 		Assert.False(PlayerPrefs.HasKey("Old"));
+	}
+
+	[Fact]
+	public void ShareStoresValidatesAndListsTheDevice() {
+		WebApplication gallery = Gallery.Start("http://127.0.0.1:0");
+		HttpClient.DefaultProxy = new WebProxy(gallery.Urls.First());
+		Device();
+		saveLoadAll.myNameInput.text = "Dee";
+		Press("UploadToServer");
+		gallery.StopAsync().Wait();
+		Gallery.Record record = Gallery.records.Last();
+		Assert.Equal("Dee", record.fields["By"]);
+		Assert.Equal(PlayerPrefs.GetString("WORK"), record.fields["Data"]);
+		Assert.True(record.image);
+		Assert.True(record.shared);
+		Assert.Equal(Gallery.records.Count + " Dee", host.GetComponent<ListGridWeb>().grid.GetComponentsInChildren<Transform>()[1].name);
+	}
+
+	[Fact]
+	public void ShareWithNoServerGivesUpAfterFiveTries() {
+		TcpListener free = new TcpListener(IPAddress.Loopback, 0);
+		free.Start();
+		HttpClient.DefaultProxy = new WebProxy("http://" + free.LocalEndpoint);
+		free.Stop();
+		GameObject grid = host.GetComponent<ListGridWeb>().grid;
+		new GameObject("1 Old").transform.parent = grid.transform;
+		StringWriter log = new StringWriter();
+		Console.SetOut(log);
+		Press("UploadToServer");
+		Assert.Equal(5, log.ToString().Split("addRec\n").Length - 1);
+		Assert.Equal("1 Old", grid.GetComponentsInChildren<Transform>()[1].name);
 	}
 }

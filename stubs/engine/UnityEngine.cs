@@ -301,7 +301,6 @@ public class Camera : Component {
 }
 
 public struct Vector2 {
-	public float x, y;
 }
 
 public struct Vector3 {
@@ -350,13 +349,7 @@ public struct Color {
 }
 
 public struct Rect {
-	public float x, y, width, height;
-
 	public Rect(float x, float y, float width, float height) {
-		this.x = x;
-		this.y = y;
-		this.width = width;
-		this.height = height;
 	}
 }
 

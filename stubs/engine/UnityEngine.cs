@@ -16,8 +16,8 @@ using StbImageWriteSharp;
 namespace UnityEngine {
 
 public static class FrameLoop {
-	public static int frame;
-	public static float time;
+	internal static int frame;
+	internal static float time;
 	internal static List<MonoBehaviour> behaviours = new List<MonoBehaviour>();
 	internal static List<Object> doomed = new List<Object>();
 

@@ -291,7 +291,6 @@ public class HingeJoint : Component {
 public struct JointMotor {
 	public float targetVelocity;
 	public float force;
-	public bool freeSpin;
 }
 
 public class Camera : Component {

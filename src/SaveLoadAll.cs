@@ -215,7 +215,7 @@ public class SaveLoadAll : MonoBehaviour {
                 foreach(HingeJoint hj in hjl) {
                     SaveLoadUtils.sData.sGroup[j].sBody[k].sHjoint[m].Haxis = hj.axis;
                     SaveLoadUtils.sData.sGroup[j].sBody[k].sHjoint[m].Hanchor = hj.anchor;
-                    SaveLoadUtils.sData.sGroup[j].sBody[k].sHjoint[m].HconnectedBody = hj.connectedBody.name;
+                    SaveLoadUtils.sData.sGroup[j].sBody[k].sHjoint[m].HconnectedBody = hj.connectedBody ? hj.connectedBody.name : "";
                     SaveLoadUtils.sData.sGroup[j].sBody[k].sHjoint[m].useMotor = hj.useMotor;
                     SaveLoadUtils.sData.sGroup[j].sBody[k].sHjoint[m].motor = hj.motor;
 					Debug.Log("s:"+SaveLoadUtils.sData.sGroup[j].sBody[k].sHjoint[m].HconnectedBody);

@@ -40,7 +40,7 @@ public class JobTests {
 		return g;
 	}
 
-	// G1: B1 (Part-B1, Part-G1, an unknown part) hinged with a motor to B2 (Part-MotorRotor); G2: B3 (Part-Roda1)
+	// G1: B1 (Part-B1, Part-G1, an unknown part) hinged with a motor to B2 (Part-MotorRotor); G2: B3 (Part-Roda1), hinged to nothing
 	void Device() {
 		GameObject g1 = Add(saveLoadAll.all, "G1", 1);
 		GameObject b1 = Add(g1, "B1", 2);
@@ -49,7 +49,7 @@ public class JobTests {
 		Add(b1, "Part-G1", 5);
 		Add(b1, "Part-X", 6);
 		Add(b2, "Part-MotorRotor", 7);
-		Add(Add(Add(saveLoadAll.all, "G2", 8), "B3", 9), "Part-Roda1", 10);
+		Add(Add(Add(saveLoadAll.all, "G2", 8), "B3", 9), "Part-Roda1", 10).transform.parent.gameObject.AddComponent<HingeJoint>();
 		HingeJoint hj = b1.AddComponent<HingeJoint>();
 		hj.axis = new Vector3(0, 1, 0);
 		hj.anchor = new Vector3(0.5f, 0, 0);
@@ -129,6 +129,7 @@ public class JobTests {
 		Assert.True(hj.useMotor);
 		Assert.Equal(90, hj.motor.targetVelocity);
 		Assert.Same(GameObject.Find("/Area TD/All/G1/B2").rigidbody, hj.connectedBody);
+		Assert.Null(GameObject.Find("/Area TD/All/G2/B3").GetComponent<HingeJoint>().connectedBody);
 	}
 
 	[Fact]

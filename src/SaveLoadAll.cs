@@ -388,7 +388,7 @@ public class SaveLoadAll : MonoBehaviour {
 	
 	
 	IEnumerator shareIt() {
-		ObjectHandling oh=this.gameObject.GetComponent<ObjectHandling>() as ObjectHandling;
+		ObjectHandling oh=this.gameObject.GetComponent<ObjectHandling>();
 		oh.FinishCommand();
 				
 		GKsaveToWORK();
@@ -535,7 +535,7 @@ public class SaveLoadAll : MonoBehaviour {
 		float incY=(1.0f / source.height)* ((float)source.height / targetHeight);
 		for(int px=0; px<rpixels.Length; px++) {
 			rpixels[px] = source.GetPixelBilinear(incX*((float)px%targetWidth),
-				incY*((float)Mathf.Floor(px/targetWidth)));
+				incY*Mathf.Floor(px/targetWidth));
 		}
 		result.SetPixels(rpixels,0);
 		result.Apply();

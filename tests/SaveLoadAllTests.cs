@@ -8,12 +8,12 @@ using System.Net.Http;
 using System.Net.Sockets;
 using Xunit;
 
-// The jobs, pressed on the scene that the example builds. One class: the engine stand-in's state is static.
-public class JobTests {
+// The buttons, pressed on the scene that the example builds. One class: the engine stand-in's state is static.
+public class SaveLoadAllTests {
 	GameObject host;
 	SaveLoadAll saveLoadAll;
 
-	public JobTests() {
+	public SaveLoadAllTests() {
 		Application.persistentDataPath = Directory.CreateTempSubdirectory().FullName;
 		Global.workSystemName = "Device1";
 		Restart();
